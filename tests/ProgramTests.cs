@@ -25,11 +25,11 @@ namespace Image2Pdf.Tests
             Directory.Delete(dir, true);
         }
 
-        static Process Start(string workDir, string file, string args)
+        Process Start(string file, string args)
         {
             var info = new ProcessStartInfo(file, args)
             {
-                WorkingDirectory = workDir,
+                WorkingDirectory = dir,
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
@@ -38,7 +38,7 @@ namespace Image2Pdf.Tests
 
         (int exit, string output) Run(string args)
         {
-            using (Process process = Start(dir, "mono", "\"" + Exe + "\" " + args))
+            using (Process process = Start("mono", "\"" + Exe + "\" " + args))
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
@@ -46,7 +46,7 @@ namespace Image2Pdf.Tests
             }
         }
 
-        string Image(string name, ImageFormat format)
+        void Image(string name, ImageFormat format)
         {
             using (var bitmap = new Bitmap(40, 30))
             {
@@ -56,7 +56,6 @@ namespace Image2Pdf.Tests
                 }
                 bitmap.Save(Path.Combine(dir, name), format);
             }
-            return name;
         }
 
         PdfDocument Pdf(string name)
@@ -76,8 +75,8 @@ namespace Image2Pdf.Tests
         [Fact]
         public void HelpOptionShowsDialogUntilClosed()
         {
-            using (Process program = Start(dir, "mono", "\"" + Exe + "\" /?"))
-            using (Process xdotool = Start(dir, "xdotool", "search --sync --name Image2Pdf key --window %1 Return"))
+            using (Process program = Start("mono", "\"" + Exe + "\" /?"))
+            using (Process xdotool = Start("xdotool", "search --sync --name Image2Pdf key --window %1 Return"))
             {
                 Assert.True(xdotool.WaitForExit(60000), "no Image2Pdf dialog");
                 Assert.True(program.WaitForExit(30000), "the dialog stayed open");
