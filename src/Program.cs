@@ -105,7 +105,7 @@ namespace Image2Pdf
 
             // Extensions are lower-cased first, so "PNG" and "Png" both match; any other extension
             // ends the run with code 2.
-            if (!new List<string>(new string[] { "tif", "png", "jpg", "png", "bmp" }).Contains(ext))
+            if (!new List<string>(new string[] { "tif", "tiff", "png", "jpg", "jpeg", "bmp" }).Contains(ext))
             {
                 PrintLine("The source file format is not supported");
                 return RetCodeInvalidOption;
@@ -194,7 +194,7 @@ namespace Image2Pdf
 
         static void PrintLine(string line, params object[] args)
         {
-            Console.WriteLine(line, args);
+            Console.WriteLine(args.Length == 0 ? line : string.Format(line, args));
         }
 
         static bool Test(PdfVersion version)

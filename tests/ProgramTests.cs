@@ -111,12 +111,16 @@ namespace Image2Pdf.Tests
             Image("a.TIF", ImageFormat.Tiff);
             Image("b.Jpg", ImageFormat.Jpeg);
             Image("c.bmp", ImageFormat.Bmp);
+            Image("d.tiff", ImageFormat.Tiff);
+            Image("e.JPEG", ImageFormat.Jpeg);
 
             Assert.Equal(0, Run("/src:a.TIF").exit);
             Assert.Equal(0, Run("/src:b.Jpg /dst:").exit);
             Assert.Equal(0, Run("/src:c.bmp").exit);
+            Assert.Equal(0, Run("/src:d.tiff").exit);
+            Assert.Equal(0, Run("/src:e.JPEG").exit);
 
-            foreach (string pdf in new[] { "a.pdf", "b.pdf", "c.pdf" })
+            foreach (string pdf in new[] { "a.pdf", "b.pdf", "c.pdf", "d.pdf", "e.pdf" })
             {
                 using (PdfDocument document = Pdf(pdf))
                 {
