@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Reflection;
 using System.Windows.Forms;
 
 using PdfNET;
@@ -58,8 +57,6 @@ namespace Image2Pdf
                 return RetCodeInvalidOption;
             }
             
-            AssemblyName Asm = System.Reflection.Assembly.GetEntryAssembly().GetName();  
-
             CommandLine command = new CommandLine(args);
 
             if (command.IsOptionExists("?")) // /?
